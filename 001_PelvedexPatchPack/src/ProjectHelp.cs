@@ -1,0 +1,59 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+
+namespace Pelvedex.PatchPack
+{
+    public class ProjectHelp
+    {
+        private static string fileName = "project.json";
+
+        private static string FilePath
+        {
+            get
+            {
+                // Kept beside the executable, so each installed copy has its own project list.
+                return Path.Combine(Application.StartupPath, fileName);
+            }           
+        }
+
+        public static Dictionary<string, Project> Read()
+        {
+            Dictionary<string, Project> dicClient = new Dictionary<string, Project>();
+            if (!File.Exists(FilePath))
+                return dicClient;
+
+            try
+            {
+                // Any read or parse failure leaves the empty dictionary in place, and the file's
+                // contents are ignored; JSON null also yields null here.
+                dicClient = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default));
+            }
+            catch(Exception)
+            {
+
+            }
+            
+            return dicClient;
+        }
+
+        public static bool Save(Dictionary<string, Project> dicClient)
+        {
+            try
+            {
+                // Overwrites the whole file, using the system ANSI code page to match Read; any
+                // failure is reported only as false.
+                File.WriteAllText(FilePath, JsonConvert.SerializeObject(dicClient), Encoding.Default);
+            }
+            catch(Exception)
+            {
+                return false;
+            }
+
+            return true;
+        }
+    }
+}
