@@ -54,21 +54,23 @@ namespace Pelvedex.PatchPack
             if (!string.IsNullOrEmpty(exceptFiles))
             {
                 // Entries are appended to the built-in list, so U.Memopad.dll stays excluded
-                // whatever the setting holds; spaces after commas stay part of the name.
+                // whatever the setting holds; spaces around each name are trimmed.
                 var arrFiles = exceptFiles.Split(new char[]{ ','}, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var file in arrFiles)
                 {
-                    if (!ExceptFiles.Contains(file))
-                        ExceptFiles.Add(file);
+                    if (!ExceptFiles.Contains(file.Trim()))
+                        ExceptFiles.Add(file.Trim());
                 }
             }
 
-            // TryParse writes 0 when the setting is missing or not a number, so the field
-            // initializers only survive if this is never reached; an absent key gives a zero-hour
-            // window, which keeps only files stamped in the future.
-            int.TryParse(ConfigurationManager.AppSettings["PatchTimeFrame_Dll"], out PatchTimeFrame_Dll);
-            int.TryParse(ConfigurationManager.AppSettings["PatchTimeFrame_Sql"], out PatchTimeFrame_Sql);
-            int.TryParse(ConfigurationManager.AppSettings["PatchTimeFrame_Xml"], out PatchTimeFrame_Xml);
+            // A setting that is missing or not a number keeps the field's initial value.
+            int timeFrame;
+            if (int.TryParse(ConfigurationManager.AppSettings["PatchTimeFrame_Dll"], out timeFrame))
+                PatchTimeFrame_Dll = timeFrame;
+            if (int.TryParse(ConfigurationManager.AppSettings["PatchTimeFrame_Sql"], out timeFrame))
+                PatchTimeFrame_Sql = timeFrame;
+            if (int.TryParse(ConfigurationManager.AppSettings["PatchTimeFrame_Xml"], out timeFrame))
+                PatchTimeFrame_Xml = timeFrame;
 
             int exclude_PDB;
             int.TryParse(ConfigurationManager.AppSettings["Exclude_PDB"], out exclude_PDB);

@@ -29,8 +29,8 @@ namespace Pelvedex.PatchPack
             try
             {
                 // Any read or parse failure leaves the empty dictionary in place, and the file's
-                // contents are ignored; JSON null also yields null here.
-                dicClient = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default));
+                // contents are ignored; JSON null also yields the empty dictionary.
+                dicClient = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default)) ?? dicClient;
             }
             catch(Exception)
             {
