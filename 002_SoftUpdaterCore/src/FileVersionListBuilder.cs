@@ -58,7 +58,7 @@ namespace SoftUpdater.Core
                 string hashValue = "";
                 for (int i = 0; i < values.Length; i++)
                 {
-                    hashValue += values[i].ToString("x");
+                    hashValue += values[i].ToString("x2");
                 }
                 fileVersion.Md5 = hashValue;
                 fileVersionList.List.Add(fileVersion);

@@ -43,12 +43,14 @@ namespace SoftUpdater.Core
                 return null;
             }
             string serverHost = args[0];
-            int serverPort = 80;
-            int.TryParse(args[1], out serverPort);
+            int serverPort;
+            if (!int.TryParse(args[1], out serverPort))
+                serverPort = 80;
             string exeName = args[2];
             string serverLink = args[3];
-            int updaterLevel = 1;
-            int.TryParse(args[4], out updaterLevel);
+            int updaterLevel;
+            if (!int.TryParse(args[4], out updaterLevel))
+                updaterLevel = 1;
             return new VersionBehavior(serverHost, serverPort, exeName, serverLink, updaterLevel);
         }
 
@@ -106,7 +108,7 @@ namespace SoftUpdater.Core
 
             string file = System.IO.Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + ".txt");
             StreamWriter sw = new StreamWriter(file, true);
-            sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + msg);
+            sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + msg);
             sw.Close();
         }
     }
