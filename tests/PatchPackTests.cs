@@ -56,7 +56,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ProjectList_SavedAndReadBack_OrEmptyWhenUnreadable()
+        public void ProjectList_SavedAndReadBack_EmptyWhenNull_ThrowsWhenUnreadable()
         {
             var file = Path.Combine(Application.StartupPath, "project.json");
 
@@ -67,11 +67,10 @@ namespace Tests
             var project = ProjectHelp.Read()["a"];
             Assert.Equal(new[] { "a", "/work/a", "App" }, new[] { project.Name, project.AbsoluteRootDirectory, project.ExeName });
 
-            foreach (var content in new[] { "not json", "null" })
-            {
-                File.WriteAllText(file, content);
-                Assert.Empty(ProjectHelp.Read());
-            }
+            File.WriteAllText(file, "not json");
+            Assert.ThrowsAny<Exception>(() => ProjectHelp.Read());
+            File.WriteAllText(file, "null");
+            Assert.Empty(ProjectHelp.Read());
             File.Delete(file);
             Assert.Empty(ProjectHelp.Read());
         }

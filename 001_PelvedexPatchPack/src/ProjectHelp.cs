@@ -28,13 +28,13 @@ namespace Pelvedex.PatchPack
 
             try
             {
-                // Any read or parse failure leaves the empty dictionary in place, and the file's
-                // contents are ignored; JSON null also yields the empty dictionary.
+                // A read or parse failure is thrown on, so no later Save overwrites a list that
+                // could not be read; JSON null yields the empty dictionary.
                 dicClient = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default)) ?? dicClient;
             }
             catch(Exception)
             {
-
+                throw;
             }
             
             return dicClient;
