@@ -56,6 +56,8 @@ namespace Tests
             Assert.True(loaded.Equals(list));
             loaded.List[1].Md5 = "0";
             Assert.False(loaded.Equals(list));
+            // A trailing separator on the folder still gives paths relative to it.
+            Assert.True(builder.Build(root + Path.DirectorySeparatorChar).Equals(builder.Build(root)));
             Directory.Delete(root, true);
         }
 

@@ -133,7 +133,7 @@ namespace SoftUpdater.Core
 
         public virtual bool Equals(FileVersionList obj)
         {
-            bool result = false;
+            bool result = true;
             if (obj == null || obj.list == null || List.Count != obj.List.Count)
             {
                 return false;

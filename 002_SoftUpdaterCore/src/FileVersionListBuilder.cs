@@ -50,7 +50,7 @@ namespace SoftUpdater.Core
                     noDownloadFileExts.Contains(fileExt))
                     continue;
 
-                fileVersion.PathName = Path.GetDirectoryName(file).Replace(rootPath, "");
+                fileVersion.PathName = Path.GetDirectoryName(file).Replace(rootPath.TrimEnd('\\', '/'), "");
 
                 FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read);
                 byte[] values = md5.ComputeHash(fs);
