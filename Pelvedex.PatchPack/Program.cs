@@ -32,7 +32,7 @@ namespace Pelvedex.PatchPack
 
             foreach (var project in lstProject)
             {
-                foreach (var patchFile in project.GetAllPathFiles())
+                foreach (var patchFile in project.GetAllPatchFiles())
                     Console.WriteLine(patchFile.DirectoryPath + "\t" + patchFile.FullName);
             }
         }

@@ -79,7 +79,7 @@ namespace Pelvedex.PatchPack
                 Exclude_PDB = true;
         }
 
-        public List<PatchFileInfo> GetAllPathFiles()
+        public List<PatchFileInfo> GetAllPatchFiles()
         {
             List<PatchFileInfo> lstPatchFile = new List<PatchFileInfo>();
 
@@ -176,10 +176,10 @@ namespace Pelvedex.PatchPack
 
         private List<PatchFileInfo> GetValidPatchFile(string[] files, string oldPath, string newPath, double hours)
         {
-            List<PatchFileInfo> lstVaildFile = new List<PatchFileInfo>();
+            List<PatchFileInfo> lstValidFile = new List<PatchFileInfo>();
 
             if (files == null || files.Length == 0)
-                return lstVaildFile;
+                return lstValidFile;
 
             foreach (var file in files)
             {
@@ -208,10 +208,10 @@ namespace Pelvedex.PatchPack
                 var directoryPath = fileInfo.Directory.FullName.Replace(oldPath, newPath);
                 var patchFile = new PatchFileInfo(fileInfo.Name, fileInfo.FullName, directoryPath);
 
-                lstVaildFile.Add(patchFile);
+                lstValidFile.Add(patchFile);
             }
 
-            return lstVaildFile;
+            return lstValidFile;
         }
 
         private bool IsValid(DateTime dateTime, double hours)

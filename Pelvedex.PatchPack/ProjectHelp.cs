@@ -22,31 +22,31 @@ namespace Pelvedex.PatchPack
 
         public static Dictionary<string, Project> Read()
         {
-            Dictionary<string, Project> dicClient = new Dictionary<string, Project>();
+            Dictionary<string, Project> dicProject = new Dictionary<string, Project>();
             if (!File.Exists(FilePath))
-                return dicClient;
+                return dicProject;
 
             try
             {
                 // A read or parse failure is thrown on, so no later Save overwrites a list that
                 // could not be read; JSON null yields the empty dictionary.
-                dicClient = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default)) ?? dicClient;
+                dicProject = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default)) ?? dicProject;
             }
             catch(Exception)
             {
                 throw;
             }
             
-            return dicClient;
+            return dicProject;
         }
 
-        public static bool Save(Dictionary<string, Project> dicClient)
+        public static bool Save(Dictionary<string, Project> dicProject)
         {
             try
             {
                 // Overwrites the whole file, using the system ANSI code page to match Read; any
                 // failure is reported only as false.
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(dicClient), Encoding.Default);
+                File.WriteAllText(FilePath, JsonConvert.SerializeObject(dicProject), Encoding.Default);
             }
             catch(Exception)
             {

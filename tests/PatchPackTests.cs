@@ -20,7 +20,7 @@ namespace Tests
         }
 
         [Fact]
-        public void GetAllPathFiles_ListsRecentAppFilesThenSqlInDatedFolders()
+        public void GetAllPatchFiles_ListsRecentAppFilesThenSqlInDatedFolders()
         {
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var project = new Project { Name = "demo", AbsoluteRootDirectory = root };
@@ -41,7 +41,7 @@ namespace Tests
             Touch(Path.Combine(db, now.AddDays(-60).ToString("yyyy-MM-dd"), "old.sql"), now);
             Touch(Path.Combine(db, "notadate", "n.sql"), now);
 
-            var files = project.GetAllPathFiles();
+            var files = project.GetAllPatchFiles();
 
             var expected = new[]
             {
@@ -51,7 +51,7 @@ namespace Tests
             Assert.Equal(expected, files.Select(f => f.DirectoryPath + "|" + f.FullName));
 
             Directory.Delete(db, true);
-            Assert.Equal(3, project.GetAllPathFiles().Count);
+            Assert.Equal(3, project.GetAllPatchFiles().Count);
             Directory.Delete(root, true);
         }
 
