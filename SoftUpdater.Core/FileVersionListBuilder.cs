@@ -144,8 +144,7 @@ namespace SoftUpdater.Core
 
         public FileVersionList Empty(string rootPath)
         {
-            FileVersionList l = new FileVersionList(rootPath);
-            return l;
+            return new FileVersionList(rootPath);
         }
 
     }

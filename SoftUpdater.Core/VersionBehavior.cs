@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 
 namespace SoftUpdater.Core
 {
@@ -96,10 +95,6 @@ namespace SoftUpdater.Core
 
         public static void WriteLog(string msg)
         {
-            int msgLen = msg.Length;
-            Encoding encoding = Encoding.GetEncoding("utf-8");
-            byte[] bytes = encoding.GetBytes(msg);
-
             string dir = "LogFiles";
             if (!Directory.Exists(dir))
             {
