@@ -26,17 +26,10 @@ namespace Pelvedex.PatchPack
             if (!File.Exists(FilePath))
                 return dicProject;
 
-            try
-            {
-                // A read or parse failure is thrown on, so no later Save overwrites a list that
-                // could not be read; JSON null yields the empty dictionary.
-                dicProject = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default)) ?? dicProject;
-            }
-            catch(Exception)
-            {
-                throw;
-            }
-            
+            // A read or parse failure is thrown on, so no later Save overwrites a list that
+            // could not be read; JSON null yields the empty dictionary.
+            dicProject = JsonConvert.DeserializeObject<Dictionary<string, Project>>(File.ReadAllText(FilePath, Encoding.Default)) ?? dicProject;
+
             return dicProject;
         }
 
